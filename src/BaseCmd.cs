@@ -1,0 +1,6 @@
+public abstract class BaseCmd
+{
+    public virtual void Execute(float delta)
+    {
+    }
+}

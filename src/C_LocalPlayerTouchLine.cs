@@ -1,0 +1,6 @@
+public class C_LocalPlayerTouchLine : BaseCmd
+{
+    public override void Execute(float delta)
+    {
+    }
+}
