@@ -1,0 +1,6 @@
+namespace Xft
+{
+    public enum EMITTYPE
+    {
+    }
+}

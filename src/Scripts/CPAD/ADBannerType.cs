@@ -1,0 +1,7 @@
+namespace CPAD
+{
+    public enum ADBannerType
+    {
+        BOTTOM,
+    }
+}

@@ -1,0 +1,12 @@
+namespace UniSound
+{
+    public enum ChannelPlayType
+    {
+        Normal,
+        BGMusic,
+        Speech,
+        Ambient,
+        UI,
+        Fight,
+    }
+}

@@ -1,0 +1,7 @@
+namespace UniSound
+{
+    public enum SoundSourceType
+    {
+        MP3,
+    }
+}
