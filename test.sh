@@ -1,5 +1,7 @@
 #!/usr/bin/env bash
-# Builds and runs the tests.
+# Builds, starts the server stand-in, runs the tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet test doyoulove.slnx
+dotnet build doyoulove.slnx -nologo -v q
+source stubs/Server/up.sh
+dotnet test doyoulove.slnx --no-build

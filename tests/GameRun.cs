@@ -30,6 +30,24 @@ static class GameRun
         for (int i = 0, n = (int)Math.Round(seconds / dt); i < n; i++) Engine.Frame(dt);
     }
 
+    public static bool Playing(string clip)
+    {
+        foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
+            if (a.isPlaying && a.clip.name == clip) return true;
+        return false;
+    }
+
+    /// <summary>(Logo ->) Setting, fills the four fields and presses the button.</summary>
+    public static void FillAndGo(string question = "Q", string yes = "Yes", string no = "No", string confession = "C")
+    {
+        Player.Click("TxtStart");
+        Player.Type("ImgTxt1/Text", question);
+        Player.Type("ImgTxt2/Text", yes);
+        Player.Type("ImgTxt3/Text", no);
+        Player.Type("ImgTxt4/Text", confession);
+        Click("Btn/Label");
+    }
+
     public static void Click(string path)
     {
         Assert.True(Player.Click(path), "no visible button " + path);
