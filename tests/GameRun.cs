@@ -30,6 +30,26 @@ static class GameRun
         for (int i = 0, n = (int)Math.Round(seconds / dt); i < n; i++) Engine.Frame(dt);
     }
 
+    /// <summary>Runs frames in real time until the condition holds or the seconds have passed.</summary>
+    public static bool RealTimeUntil(Func<bool> condition, float seconds)
+    {
+        for (float t = 0; t < seconds; t += 0.05f)
+        {
+            if (condition()) return true;
+            System.Threading.Thread.Sleep(50);
+            Engine.Frame(0.05f);
+        }
+        return condition();
+    }
+
+    /// <summary>The server stand-in's log lines (test.sh starts it) that hold the given text.</summary>
+    public static string[] ServerLog(string contains)
+    {
+        string log = Path.Combine(Assets, "../../server.log");
+        using (var r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            return Array.FindAll(r.ReadToEnd().Split('\n'), l => l.Contains(contains));
+    }
+
     public static bool Playing(string clip)
     {
         foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
