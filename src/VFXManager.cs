@@ -61,7 +61,7 @@ public sealed class VFXManager : Singleton<VFXManager> {
 	private Transform LoadPrefab(string prefabPath, bool withPathRoot = true, Type type = null)
 	{
         GameObject go = Resources.Load(prefabPath) as GameObject;
-        return go == null ? null : go.transform;
+        return go == null ? null : ((GameObject)Object.Instantiate(go)).transform;
 	}
 
 	#region LOD
