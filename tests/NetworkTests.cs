@@ -38,6 +38,9 @@ public class NetworkTests
         Assert.Equal(0, SysInfoRequests(high + 2));
         Assert.True(GameRun.RealTimeUntil(() => SysInfoRequests(high + 2) == 1, 2));
         Assert.Equal(high + 2, PlayerPrefs.GetInt("loginCount"));
+        GameRun.Frames(9);
+        GameRun.RealTimeUntil(() => false, 0.5f);
+        Assert.Equal(1, SysInfoRequests(high + 2));
 
         // at the stored count it is refused with a count not above its own: it stops
         GameRun.Boot(WithLoginCount(high + 1));
