@@ -296,12 +296,8 @@ namespace UnityEngine
 
         public Vector3 InverseTransformPoint(Vector3 world)
         {
-            Vector3 local = Divide(Quaternion.Inverse(rotation) * (world - position), lossyScale);
-            return local;
+            return Divide(Quaternion.Inverse(rotation) * (world - position), lossyScale);
         }
-
-        // The path from the root, names joined by '/'.
-        internal string path { get { return m_parent == null ? name : m_parent.path + "/" + name; } }
     }
 
     public sealed class RectTransform : Transform
