@@ -50,6 +50,18 @@ static class GameRun
             return Array.FindAll(r.ReadToEnd().Split('\n'), l => l.Contains(contains));
     }
 
+    /// <summary>What the action prints to stdout and stderr.</summary>
+    public static string Printed(Action action)
+    {
+        var output = new StringWriter();
+        TextWriter stdout = Console.Out, stderr = Console.Error;
+        Console.SetOut(output);
+        Console.SetError(output);
+        try { action(); }
+        finally { Console.SetOut(stdout); Console.SetError(stderr); }
+        return output.ToString();
+    }
+
     public static bool Playing(string clip)
     {
         foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))

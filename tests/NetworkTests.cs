@@ -71,12 +71,7 @@ public class NetworkTests
         Assert.DoesNotContain("CPAds/Banner", Player.Screen());
         GameRun.Click("Lable_Yes");
 
-        var output = new StringWriter();
-        var stdout = Console.Out;
-        Console.SetOut(output);
-        try { GameRun.Click("CPAds/Banner"); }
-        finally { Console.SetOut(stdout); }
-        Assert.Contains("OpenURL: http://ads.example/labs/cp_game/ads/banner.html", output.ToString());
+        Assert.Contains("OpenURL: http://ads.example/labs/cp_game/ads/banner.html", GameRun.Printed(() => GameRun.Click("CPAds/Banner")));
         Assert.DoesNotContain("CPAds/Banner", Player.Screen());
     }
 
@@ -115,13 +110,8 @@ public class NetworkTests
         GameRun.Frames(3.1f);
         GameRun.Click("Lable_Yes");
 
-        var log = new StringWriter();
-        var stderr = Console.Error;
-        Console.SetError(log);
-        try { GameRun.Click("BtnShare"); }
-        finally { Console.SetError(stderr); }
         Assert.Contains("ShareText:http://www.game-server.example/labs/cp_game/doyoulove/0.0.2/index.html?devices="
-            + PlatformInterface.GetVendorID() + "&content=4%23Q+" + tag + "%23Y%23N%23C", log.ToString());
+            + PlatformInterface.GetVendorID() + "&content=4%23Q+" + tag + "%23Y%23N%23C", GameRun.Printed(() => GameRun.Click("BtnShare")));
         Assert.True(GameRun.RealTimeUntil(() => GameRun.ServerLog("type=add_record").Length > 0
             && GameRun.ServerLog("content=4|Q " + tag + "|Y|N|C -> 200 success").Length == 1, 3));
 

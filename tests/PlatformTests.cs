@@ -17,18 +17,6 @@ public class PlatformTests
         Engine.Setup(assets ?? GameRun.Assets, data);
     }
 
-    /// <summary>What the action prints to stdout and stderr.</summary>
-    static string Printed(Action action)
-    {
-        var output = new StringWriter();
-        TextWriter stdout = Console.Out, stderr = Console.Error;
-        Console.SetOut(output);
-        Console.SetError(output);
-        try { action(); }
-        finally { Console.SetOut(stdout); Console.SetError(stderr); }
-        return output.ToString();
-    }
-
     static void AssertPng(string file, int width, int height)
     {
         byte[] png = File.ReadAllBytes(file);
@@ -46,16 +34,16 @@ public class PlatformTests
     public void ShareUtilPrintsOpensAndShootsPngs()
     {
         Fresh();
-        Assert.Contains("ShareText:hello", Printed(() => ShareUtil.Instance.ShareText("t", "hello")));
+        Assert.Contains("ShareText:hello", GameRun.Printed(() => ShareUtil.Instance.ShareText("t", "hello")));
         string file = Path.Combine(data, "a.png");
         File.WriteAllText(file, "x");
-        Assert.Contains("OpenURL: " + file, Printed(() => ShareUtil.Instance.ShareTexture(file, "t")));
-        string missing = Printed(() => ShareUtil.Instance.ShareTexture(file + ".none", "t"));
+        Assert.Contains("OpenURL: " + file, GameRun.Printed(() => ShareUtil.Instance.ShareTexture(file, "t")));
+        string missing = GameRun.Printed(() => ShareUtil.Instance.ShareTexture(file + ".none", "t"));
         Assert.Contains("ShareTexture not exits", missing);
         Assert.DoesNotContain("OpenURL", missing);
 
         string shot = Path.Combine(data, "pw_share_image.png");
-        string printed = Printed(() =>
+        string printed = GameRun.Printed(() =>
         {
             ShareUtil.Instance.ShareShot("t");
             ShareUtil.Instance.ShareShot("t");
@@ -66,7 +54,7 @@ public class PlatformTests
         AssertPng(shot, 1000, 558);
 
         var cam = new GameObject("cam").AddComponent<Camera>();
-        Printed(() => { ShareUtil.Instance.ShareShot("t", 0, 0, cam); GameRun.Frames(0.3f); });
+        GameRun.Printed(() => { ShareUtil.Instance.ShareShot("t", 0, 0, cam); GameRun.Frames(0.3f); });
         AssertPng(shot, 900, 502);
     }
 
@@ -85,7 +73,7 @@ public class PlatformTests
 
         Assert.Equal(Application.streamingAssetsPath, FileUtils.GetAssetRoot());
         Assert.Equal(Application.streamingAssetsPath, PathUtils.DownloadPath);
-        Assert.Contains("OpenURL: http://example.com/", Printed(() => DevicesOperator.OpenUrl("http://example.com/")));
+        Assert.Contains("OpenURL: http://example.com/", GameRun.Printed(() => DevicesOperator.OpenUrl("http://example.com/")));
         DevicesOperator.ForceKill();
         Assert.False(Engine.quitRequested);
         PlayerPrefs.SetInt(DevicesOperator.KForceKillPrefsKey, 0);
@@ -100,7 +88,7 @@ public class PlatformTests
         Assert.NotEmpty(PlatformInterface.GetVendorID());
         Assert.Equal(PlatformInterface.GetVendorID(), PlatformInterface.GetVendorID());
         bool exited = false;
-        string log = Printed(() => { PlatformInterface.HideSplash(); PlatformInterface.RestartApp(1); exited = PlatformInterface.ExitApp(); });
+        string log = GameRun.Printed(() => { PlatformInterface.HideSplash(); PlatformInterface.RestartApp(1); exited = PlatformInterface.ExitApp(); });
         Assert.Equal(3, log.Split("only supported on Android").Length - 1);
         Assert.True(exited);
         DevicesInfo.Initialize();
