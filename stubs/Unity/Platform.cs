@@ -54,14 +54,9 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                string id = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
-                return Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(id))).ToLowerInvariant();
-            }
-        }
+        static readonly string uniqueId = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(
+            File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName))).ToLowerInvariant();
+        public static string deviceUniqueIdentifier { get { return uniqueId; } }
         public static string deviceModel { get { return "PC"; } }
         public static string deviceName { get { return Environment.MachineName; } }
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
