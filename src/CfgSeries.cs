@@ -42,8 +42,8 @@ namespace Config
 				cfg.brand = arrStr[2].Trim();
 				cfg.price = int.Parse(arrStr[3].Trim());
 				cfg.type = int.Parse(arrStr[4].Trim());
-				cfg.length = float.Parse(arrStr[5].Trim());
-				cfg.width = float.Parse(arrStr[6].Trim());
+				cfg.length = float.Parse(arrStr[5].Trim(), System.Globalization.CultureInfo.InvariantCulture);
+				cfg.width = float.Parse(arrStr[6].Trim(), System.Globalization.CultureInfo.InvariantCulture);
 				cfg.wheelbase = arrStr[7].Trim();
                 cfg.desc = arrStr[8].Trim();
 				listAll.Add(cfg);

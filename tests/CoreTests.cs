@@ -55,6 +55,22 @@ public class CoreTests
     }
 
     [Fact]
+    public void ByteArrayReadsDotDecimalsUnderACommaLocale()
+    {
+        var b = new ByteArray(64);
+        GameRun.CommaDecimals(() =>
+        {
+            b.WriteAsFloat("-1.5");
+            b.WriteAsVector3("[1,2.5,-3]");
+            b.WriteAsFloatArray("{0.5,2}");
+        });
+        b.position = 0;
+        Assert.Equal(-1.5f, b.Read_float(), 3);
+        Assert.Equal(new Vector3(1, 2.5f, -3), b.Read_vector3());
+        Assert.Equal(new[] { 0.5f, 2f }, b.Read_float_array(), (x, y) => System.Math.Abs(x - y) < 1e-4f);
+    }
+
+    [Fact]
     public void ReadByteArrayPastTheEndGivesNull()
     {
         var b = new ByteArray(8);

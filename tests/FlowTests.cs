@@ -45,6 +45,11 @@ public class FlowTests
         Assert.Equal(2, CfgPrint.GetBySeries(1).Count);
         Assert.Null(CfgPrint.GetFirstBySeries(9));
         Assert.Empty(CfgPrint.GetBySeries(9));
+
+        ConfigManager.Instance.UnInitialize();
+        GameRun.CommaDecimals(() => GameRun.Boot());
+        Assert.Equal(31.5f, CfgSeries.Get(2).length);
+        Assert.Equal(9.5f, CfgSeries.Get(3).width);
     }
 
     [Fact]

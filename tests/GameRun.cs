@@ -62,6 +62,18 @@ static class GameRun
         return output.ToString();
     }
 
+    /// <summary>Runs the action as on a device whose locale writes decimals with a comma and groups with a dot.</summary>
+    public static void CommaDecimals(Action action)
+    {
+        var before = System.Globalization.CultureInfo.CurrentCulture;
+        var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        System.Globalization.CultureInfo.CurrentCulture = comma;
+        try { action(); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = before; }
+    }
+
     public static bool Playing(string clip)
     {
         foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))

@@ -1,6 +1,7 @@
 using System.Text;
 using System;
 using System.IO;
+using System.Globalization;
 
 
 namespace Database
@@ -132,7 +133,7 @@ namespace Database
         public void WriteAsFloat(string v)
         {
             float floatv = 0;
-            float.TryParse(v, out floatv);
+            float.TryParse(v, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatv);
             Write(floatv);
         }
 
@@ -163,11 +164,11 @@ namespace Database
                 return;
             }
             float v0;
-            float.TryParse(arr[0], out v0);
+            float.TryParse(arr[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v0);
             float v1;
-            float.TryParse(arr[1], out v1);
+            float.TryParse(arr[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v1);
             float v2;
-            float.TryParse(arr[2], out v2);
+            float.TryParse(arr[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v2);
             Write(v0);
             Write(v1);
             Write(v2);
@@ -214,7 +215,7 @@ namespace Database
             float t;
             for (int i = 0; i < count; i++)
             {
-                float.TryParse(arr[i], out t);
+                float.TryParse(arr[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out t);
                 Write(t);
             }
         }
