@@ -111,7 +111,10 @@ public sealed class VFXManager : Singleton<VFXManager> {
 			
 			// 播完该销毁就销毁（无论是否手动播放）
             if (_v != null && _v.state == VFXState.Finished)
+			{
 				Unload(_v);
+				i--;
+			}
 		}
 	}
 	#endregion
@@ -176,7 +179,7 @@ public sealed class VFXManager : Singleton<VFXManager> {
 	public T LoadVFXSync<T>(string prefabPath) where T : VFXBase
 	{
 		var prefab = Resources.Load(prefabPath);
-		GameObject go = Object.Instantiate(prefab) as GameObject;
+		GameObject go = prefab == null ? null : Object.Instantiate(prefab) as GameObject;
 		if (go != null)
 		{
             T vfx = Require<T>(go);

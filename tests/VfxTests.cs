@@ -38,6 +38,24 @@ public class VfxTests
         Engine.Frame(0.05f);
         Assert.Null(Vm.Get(id));
         Assert.True(vfx == null);
+        Assert.Equal(0u, Vm.PlayAt("Default/PlaceHolder/None", parent.transform, Vector3.zero));
+    }
+
+    [Fact]
+    public void AnAnimatorEffectRestartsItsStateWhenPlayedAgain()
+    {
+        Fresh();
+        var go = new GameObject("anim");
+        go.AddComponent<Animator>();
+        var vfx = go.AddComponent<VFXffect>();
+        vfx.OnSpawned();
+        vfx.CacheComponents();
+        Assert.True(vfx.Play(false));
+        GameRun.Frames(1.1f);
+        vfx.Tick(0.05f);
+        Assert.Equal(VFXState.Stoped, vfx.state);
+        Assert.True(vfx.Play(false));
+        Assert.Equal(VFXState.Playing, vfx.state);
     }
 
     static int Limit(VFXManager vm)

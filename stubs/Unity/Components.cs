@@ -136,15 +136,21 @@ namespace UnityEngine
     {
         public int nameHash { get { return 0; } }
         public bool loop { get { return false; } }
-        public float normalizedTime { get { return 1; } }
+        public float normalizedTime { get; internal set; }
     }
 
+    /// <summary>One non-looping state, one second long, that runs from when the animator is added or restarted.</summary>
     public sealed class Animator : Behaviour
     {
         public float speed = 1;
+        float start = Time.time;
         public void StopPlayback() { }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-        public void Play(int stateNameHash) { }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { normalizedTime = Time.time - start }; }
+        // as Unity: the default normalizedTime leaves a state that is already current where it is
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            if (!float.IsNegativeInfinity(normalizedTime)) start = Time.time - normalizedTime;
+        }
     }
 
     public sealed class Canvas : Behaviour, INeedsRectTransform

@@ -76,6 +76,7 @@ namespace PelroTo.VFX
                         if (parent != null)
                         {
                             m_vfxIds.Add(uid);
+                            ++count;
                         }
                         else
                         {
@@ -343,7 +344,7 @@ namespace PelroTo.VFX
                 Update();
             }
 
-            return true;
+            return v != null;
         }
 
         public bool Stop(uint id)

@@ -66,7 +66,7 @@ public abstract class VFXBase : MonoBehaviour
 		{
 			VFXState preState = m_state;
 			m_state = state;
-			if (m_state == VFXState.Finished && m_onFinish != null) 
+			if (m_state == VFXState.Finished && notify && m_onFinish != null) 
 			{
 				m_onFinish(this);
 			}

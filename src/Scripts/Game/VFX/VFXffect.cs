@@ -62,7 +62,7 @@ public class VFXffect : VFXBase {
         bool ret = false;
         if (m_animator != null)
         {
-            m_animator.StopPlayback();
+            m_animator.enabled = false;
             m_animator.speed = 1.0f;
             ret = true;
         }
@@ -116,9 +116,10 @@ public class VFXffect : VFXBase {
 
         if (m_animator != null)
         {
+            m_animator.enabled = true;
             m_animator.speed = speedScale;
             AnimatorStateInfo asi = m_animator.GetCurrentAnimatorStateInfo(0);
-            m_animator.Play(asi.nameHash);
+            m_animator.Play(asi.nameHash, 0, 0f);
             ret = true;
         }
 
