@@ -51,11 +51,14 @@ public class PlatformTests
         });
         Assert.Contains("ShareUtil is working!", printed);
         Assert.Contains("OpenURL: " + shot, printed);
-        AssertPng(shot, 1000, 558);
+        AssertPng(shot, Screen.width, Screen.height);
+        GameRun.Printed(() => { ShareUtil.Instance.ShareShot("t", 300, 200); GameRun.Frames(0.3f); });
+        AssertPng(shot, 300, 200);
 
         var cam = new GameObject("cam").AddComponent<Camera>();
-        GameRun.Printed(() => { ShareUtil.Instance.ShareShot("t", 0, 0, cam); GameRun.Frames(0.3f); });
+        GameRun.Printed(() => { ShareUtil.Instance.ShareShot("t", 1000, 558, cam); GameRun.Frames(0.3f); });
         AssertPng(shot, 900, 502);
+        Assert.Null(cam.targetTexture);
     }
 
     [Fact]

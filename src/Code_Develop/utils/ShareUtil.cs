@@ -71,9 +71,9 @@ public class ShareUtil : MonoBehaviour
             h = Screen.height;
 
         if(camera==null)
-            StartCoroutine(TakeScreenShotAndShare(0.2f, title, 1000, 558));
+            StartCoroutine(TakeScreenShotAndShare(0.2f, title, w, h));
         else
-            StartCoroutine(TakeCameraShotAndShare(0.2f, title,camera, 1000, 558));
+            StartCoroutine(TakeCameraShotAndShare(0.2f, title,camera, w, h));
     }
 
     IEnumerator TakeScreenShotAndShare(float delay, string title, int width, int height)
@@ -86,6 +86,7 @@ public class ShareUtil : MonoBehaviour
         texture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
         texture.Apply();
         byte[] dataToSave = texture.EncodeToPNG();
+        Destroy(texture);
         string fileName = "pw_share_image.png";
         var filePath = Application.persistentDataPath + "/" + fileName;
         File.WriteAllBytes(filePath, dataToSave);
@@ -112,15 +113,16 @@ public class ShareUtil : MonoBehaviour
 
         int screenWidth = Screen.width;
         int screenHeight = Screen.height;
-        if (renderTexture == null)
+        if (renderTexture == null || renderTexture.width != screenWidth || renderTexture.height != screenHeight)
         {
+            Destroy(renderTexture);
             renderTexture = new RenderTexture(screenWidth, screenHeight, 24);
             renderTexture.antiAliasing = 1;
             renderTexture.filterMode = FilterMode.Bilinear;
             renderTexture.wrapMode = TextureWrapMode.Clamp;
             renderTexture.useMipMap = false;
-            camera.targetTexture = renderTexture;
         }
+        camera.targetTexture = renderTexture;
         camera.Render();
         RenderTexture.active = renderTexture;
 
@@ -128,8 +130,11 @@ public class ShareUtil : MonoBehaviour
         int realH = Mathf.Min(screenHeight, height*screenWidth/1200);
         Texture2D texture = new Texture2D(realW, realH, TextureFormat.RGB24, true);
         texture.ReadPixels(new Rect((screenWidth-realW)*0.5f, (screenHeight-realH)*0.5f, realW, realH), 0, 0);
+        camera.targetTexture = null;
+        RenderTexture.active = null;
         texture.Apply();
         byte[] dataToSave = texture.EncodeToPNG();
+        Destroy(texture);
         string fileName = "pw_share_image.png";
         var filePath = Application.persistentDataPath + "/" + fileName;
 
