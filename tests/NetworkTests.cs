@@ -83,6 +83,13 @@ public class NetworkTests
         CPAds.SetBannerShow(true);
         Assert.False(Banner().activeSelf);
         Assert.True(GameRun.RealTimeUntil(() => Banner().activeSelf, 3));
+
+        // asked for as soon as CPAds starts, before its config has come back
+        Engine.Quit();
+        Player.Boot(GameRun.Assets, GameRun.NewDataDir());
+        while (UnityEngine.Object.FindObjectsOfType(typeof(CPAds)).Length == 0) Engine.Frame(0.05f);
+        CPAds.SetBannerShow(true);
+        Assert.True(GameRun.RealTimeUntil(() => Player.Screen().Contains("CPAds/Banner [button]"), 4));
     }
 
     [Fact]
@@ -113,7 +120,7 @@ public class NetworkTests
         Assert.Contains("ShareText:http://www.game-server.example/labs/cp_game/doyoulove/0.0.2/index.html?devices="
             + PlatformInterface.GetVendorID() + "&content=4%23Q+" + tag + "%23Y%23N%23C", GameRun.Printed(() => GameRun.Click("BtnShare")));
         Assert.True(GameRun.RealTimeUntil(() => GameRun.ServerLog("type=add_record").Length > 0
-            && GameRun.ServerLog("content=4|Q " + tag + "|Y|N|C -> 200 success").Length == 1, 3));
+            && GameRun.ServerLog("content=4|Q+" + tag + "|Y|N|C -> 200 success").Length == 1, 3));
 
         int ad2 = GameRun.ServerLog("&ad=2 ").Length, ad1 = GameRun.ServerLog("&ad=1 ").Length;
         AD.hasPlayAD = false;
@@ -143,5 +150,13 @@ public class NetworkTests
         Assert.Equal(7, flag);
         System.Threading.Thread.Sleep(300);
         Assert.Single(GameRun.ServerLog(tag));
+
+        string failed = GameRun.Printed(() =>
+        {
+            HttpUtil.DoGetRequest("http://www.game-server.example/labs/cp_game/none.php", (b, f) => body = b, 10);
+            System.Threading.Thread.Sleep(500);
+        });
+        Assert.Contains("(404) Not Found", failed);
+        Assert.Equal("success", body);
     }
 }

@@ -41,7 +41,7 @@ public class Zenvivia : MonoBehaviour
     public void AddDoYouLoveRecord(string content)
     {
         string str = content.Replace('#', '|');
-        string req = "http://www.game-server.example/labs/cp_game/doyoulove.php?type=add_record&username=doyoulove&platform=" + Application.platform + "&devices=" + PlatformInterface.GetVendorID() + "&content=" + str;
+        string req = "http://www.game-server.example/labs/cp_game/doyoulove.php?type=add_record&username=doyoulove&platform=" + Application.platform + "&devices=" + PlatformInterface.GetVendorID() + "&content=" + WWW.EscapeURL(str);
         HttpUtil.DoGetRequest(req, OnAddDoYouLoveRecord, 0, 10000);
     }
     private void OnAddDoYouLoveRecord(string ret, int flag)

@@ -26,14 +26,21 @@ public static class HttpUtil
         {
             return;
         }
-        using (HttpWebResponse response = (HttpWebResponse)data.request.EndGetResponse(ar))
+        try
         {
-            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            using (HttpWebResponse response = (HttpWebResponse)data.request.EndGetResponse(ar))
             {
-                var ret = reader.ReadToEnd().Trim();
-                UnityEngine.Debug.LogError("Get Response:" + ret);
-                data.func(ret,data.flag);
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    var ret = reader.ReadToEnd().Trim();
+                    UnityEngine.Debug.LogError("Get Response:" + ret);
+                    data.func(ret,data.flag);
+                }
             }
+        }
+        catch (Exception ex)
+        {
+            UnityEngine.Debug.LogWarning("RequestCallback : " + ex);
         }
     }
     public static void DoGetRequest(string url, Action<string,int> callback ,int flag=0, Int32 timeout = 10000)

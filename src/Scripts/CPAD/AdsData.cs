@@ -57,6 +57,7 @@ public AdsData(int id,ADsType adsType,string imgUrl,string linkUrl)
     else {
       Debug.LogError("id="+id+": "+www.error);
     }
+    www.Dispose();
   }
   
 

@@ -170,7 +170,7 @@ string getedCfg;
     }
     if(!hasInitBanner)
     {
-      
+      needShowBanner=show;
       return;
     }
     if(show)
