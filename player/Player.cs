@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -60,9 +61,9 @@ public static class Player
             if (parts.Length == 0) continue;
             switch (parts[0])
             {
-                case "click": Console.WriteLine(Click(parts[1]) ? "clicked " + parts[1] : "no visible button " + parts[1]); break;
-                case "type": Console.WriteLine(Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty) ? "typed into " + parts[1] : "no visible text " + parts[1]); break;
-                case "wait": for (double end = clock.Elapsed.TotalSeconds + double.Parse(parts[1]); clock.Elapsed.TotalSeconds < end;) frame(); break;
+                case "click" when parts.Length > 1: Console.WriteLine(Click(parts[1]) ? "clicked " + parts[1] : "no visible button " + parts[1]); break;
+                case "type" when parts.Length > 1: Console.WriteLine(Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty) ? "typed into " + parts[1] : "no visible text " + parts[1]); break;
+                case "wait" when parts.Length > 1 && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds): for (double end = clock.Elapsed.TotalSeconds + seconds; clock.Elapsed.TotalSeconds < end;) frame(); break;
                 case "quit": Engine.quitRequested = true; break;
                 default: Console.WriteLine("commands: click <path>, type <path> <text>, wait <seconds>, quit"); break;
             }

@@ -33,6 +33,7 @@ namespace Config
         {
             hasInit = false;
             listFile = null;
+            www = null;
 
 			CfgSeries.UnInitialize();
 			CfgPrint.UnInitialize();

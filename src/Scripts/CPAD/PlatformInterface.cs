@@ -13,10 +13,12 @@ public class PlatformInterface
 				{
 					return;
 				}
-				var jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-				if (jo != null)
+				using (var jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					jo.Call(apiName, args);
+					if (jo != null)
+					{
+						jo.Call(apiName, args);
+					}
 				}
 			}
 		}
@@ -36,10 +38,12 @@ public class PlatformInterface
 				{
 					return string.Empty;
 				}
-				var jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-				if (jo != null)
+				using (var jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					return jo.Call<string>(apiName, args);
+					if (jo != null)
+					{
+						return jo.Call<string>(apiName, args);
+					}
 				}
 			}
 		}
