@@ -144,7 +144,6 @@ namespace UnityEngine
     {
         public float speed = 1;
         float start = Time.time;
-        public void StopPlayback() { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { normalizedTime = Time.time - start }; }
         // as Unity: the default normalizedTime leaves a state that is already current where it is
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
