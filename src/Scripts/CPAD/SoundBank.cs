@@ -62,7 +62,7 @@ public static class SoundBank
 
         int loadedClipNum=GetCachedClipNum(false);
 
-        if(loadedClipNum>20)
+        if(loadedClipNum>SoundConst.MAX_CACHE_CLIP_NUM)
 
         {
 

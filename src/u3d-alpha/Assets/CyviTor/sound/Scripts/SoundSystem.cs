@@ -90,25 +90,25 @@ public class SoundSystem : MonoBehaviour
         return _inst;
     }
 
-    public int Play(string soundName, float waitTime = 0, bool id3D = false, float posX = 0, float posY = 0, float posZ = 0, float waitLoadTime = 0.5f, bool loop = false)
+    public int Play(string soundName, float waitTime = 0, bool is3D = false, float posX = 0, float posY = 0, float posZ = 0, float waitLoadTime = 0.5f, bool loop = false)
     {
         if (_isMuteOtherMusic || IsPlaying(soundName))
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         SoundBuffer soundBuffer = SoundBank.GetSoundBuffer(soundName, true);
         if (soundBuffer == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         soundBuffer.Load();
         SoundChannel channel = GetFreeChannel();
         if (channel == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         channel.playingType = ChannelPlayType.Normal;
-        channel.SetWaitPlayData(soundBuffer, id3D, 0, waitTime, waitLoadTime, id3D ? new Vector3(posX, posY, posZ) : Vector3.zero,
+        channel.SetWaitPlayData(soundBuffer, is3D, 0, waitTime, waitLoadTime, is3D ? new Vector3(posX, posY, posZ) : Vector3.zero,
             loop, 0);
         return channel.id;
     }
@@ -118,12 +118,12 @@ public class SoundSystem : MonoBehaviour
     {
         if (_isMuteBGMusic)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         SoundBuffer soundBuffer = SoundBank.GetSoundBuffer(soundName, true);
         if (soundBuffer == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         soundBuffer.Load();
         SoundChannel channel = GetPlayingChannel(ChannelPlayType.BGMusic);
@@ -132,7 +132,7 @@ public class SoundSystem : MonoBehaviour
             //已经在播放对应的声音
             if (channel.currPlaySoundName == soundName)
             {
-                return -1;
+                return SoundConst.INVALID_SNDINST_ID;
             }
         }
 
@@ -142,7 +142,7 @@ public class SoundSystem : MonoBehaviour
         }
         if (channel == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         channel.playingType = ChannelPlayType.BGMusic;
         channel.SetWaitPlayData(soundBuffer, false, 0.5f, 0.0f, 1.0f, Vector3.zero, true, 0);
@@ -154,12 +154,12 @@ public class SoundSystem : MonoBehaviour
     {
         if (_isMuteOtherMusic)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         SoundBuffer soundBuffer = SoundBank.GetSoundBuffer(soundName, true);
         if (soundBuffer == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         soundBuffer.Load();
         SoundChannel channel = GetPlayingChannel(ChannelPlayType.Speech);
@@ -168,7 +168,7 @@ public class SoundSystem : MonoBehaviour
             //已经在播放对应的声音
             if (channel.currPlaySoundName == soundName)
             {
-                return -1;
+                return SoundConst.INVALID_SNDINST_ID;
             }
         }
 
@@ -178,7 +178,7 @@ public class SoundSystem : MonoBehaviour
         }
         if (channel == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         channel.playingType = ChannelPlayType.Speech;
         channel.SetWaitPlayData(soundBuffer, false, 0.0f, 0.0f, 0.5f, Vector3.zero, false, 0);
@@ -190,18 +190,18 @@ public class SoundSystem : MonoBehaviour
     {
         if (_isMuteOtherMusic || IsPlaying(soundName))
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         SoundBuffer soundBuffer = SoundBank.GetSoundBuffer(soundName, true);
         if (soundBuffer == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         soundBuffer.Load();
         SoundChannel channel = GetFreeChannel();
         if (channel == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         channel.playingType = ChannelPlayType.Ambient;
         channel.SetWaitPlayData(soundBuffer, false, 0.0f, 0.0f, 0.3f, Vector3.zero, true, 0);
@@ -212,12 +212,12 @@ public class SoundSystem : MonoBehaviour
     {
         if (_isMuteOtherMusic)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         SoundBuffer soundBuffer = SoundBank.GetSoundBuffer(soundName, true);
         if (soundBuffer == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         soundBuffer.Load();
         SoundChannel channel = GetPlayingChannel(ChannelPlayType.UI);
@@ -226,7 +226,7 @@ public class SoundSystem : MonoBehaviour
             //已经在播放对应的声音
             if (channel.currPlaySoundName == soundName)
             {
-                return -1;
+                return SoundConst.INVALID_SNDINST_ID;
             }
         }
 
@@ -236,7 +236,7 @@ public class SoundSystem : MonoBehaviour
         }
         if (channel == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         channel.playingType = ChannelPlayType.UI;
         channel.SetWaitPlayData(soundBuffer, false, 0.0f, 0.0f, 0.3f, Vector3.zero, false, 0);
@@ -247,19 +247,19 @@ public class SoundSystem : MonoBehaviour
     {
         if (_isMuteOtherMusic)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         SoundBuffer soundBuffer = SoundBank.GetSoundBuffer(soundName, true);
         if (soundBuffer == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         soundBuffer.Load();
 
         SoundChannel channel = GetFreeChannel();
         if (channel == null)
         {
-            return -1;
+            return SoundConst.INVALID_SNDINST_ID;
         }
         channel.playingType = ChannelPlayType.Fight;
         channel.SetWaitPlayData(soundBuffer, false, 0.0f, waitTime, 0.5f, Vector3.zero, false, tag);
