@@ -84,8 +84,7 @@ namespace PelroTo
 
         public void ActiceAllVfx(bool active)
         {
-            if (m_particleSystems
-                 != null)
+            if (m_particleSystems != null)
             {
                 for (int i = 0; i < m_particleSystems.Length; i++)
                 {
@@ -108,9 +107,8 @@ namespace PelroTo
 
         internal void OnSpawned()
         {
-            var ookk = m_particleSystemsInfo;
             UpdateScale(false, true);
-            if (ookk != null && ookk.Length > 0)
+            if (m_particleSystemsInfo != null && m_particleSystemsInfo.Length > 0)
             {
                 if (!enabled)   // 保活较久的物体，可能会被动态裁掉，这里需要开启
                 {
@@ -212,8 +210,7 @@ namespace PelroTo
         /// <returns></returns>
         private bool UpdateScale(bool force = false, bool restart = false)
         {
-            var ookk = m_particleSystemsInfo;
-            if (ookk != null && ookk.Length > 0)
+            if (m_particleSystemsInfo != null && m_particleSystemsInfo.Length > 0)
             {
                 float tmpNewScale = curScale;
                 if (force || Mathf.Abs(m_curScale - tmpNewScale) > 0.0001f)
@@ -300,8 +297,7 @@ namespace PelroTo
         {
             if (maxParticles > 1)
             {
-                int result = Mathf.Clamp((int)(density * (float)maxParticles), 1, maxParticles);
-                return result;
+                return Mathf.Clamp((int)(density * maxParticles), 1, maxParticles);
             }
             return maxParticles;
         }

@@ -280,8 +280,7 @@ namespace PelroTo.VFX
                     UnityUtils.CopyTransformSRT(trans ?? m_owner, vfx.transform);
                 }
 
-                VFXffect baseScale = vfx.gameObject.GetComponent<VFXffect>();
-                if (baseScale != null && baseScale.m_particleSystems != null && baseScale.m_particleSystems.Length > 0)
+                if (vfx.m_particleSystems != null && vfx.m_particleSystems.Length > 0)
                 {
                     UnityUtils.ResetLossyScale(vfx.transform);
                     vfx.SetScaleSize(scaleSize * vfx.transform.localScale.x);

@@ -64,7 +64,6 @@ public abstract class VFXBase : MonoBehaviour
 	{
 		if (m_state != state) 
 		{
-			VFXState preState = m_state;
 			m_state = state;
 			if (m_state == VFXState.Finished && notify && m_onFinish != null) 
 			{

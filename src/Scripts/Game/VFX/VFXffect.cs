@@ -143,8 +143,7 @@ public class VFXffect : VFXBase {
 
     protected bool Xffect_ResetInfo()
     {
-        bool ret = false;
-        return ret;
+        return false;
     }
 
     protected bool PS_ResetInfo()
@@ -162,20 +161,17 @@ public class VFXffect : VFXBase {
                     
                             ps.gameObject.SetActive(true);
 
-                            ParticleSystem.VelocityOverLifetimeModule vol;
-                            vol = ps.velocityOverLifetime;
+                            ParticleSystem.VelocityOverLifetimeModule vol = ps.velocityOverLifetime;
                             vol.yMultiplier = m_particleSystemsInfo[i].velocity_y * scaleFactor;
 
-                            ParticleSystem.MainModule psMainModule;
-                            psMainModule = ps.main;
+                            ParticleSystem.MainModule psMainModule = ps.main;
                             psMainModule.startSpeedMultiplier = m_particleSystemsInfo[i].startSpeed * scaleFactor;
                             psMainModule.startSizeMultiplier = m_particleSystemsInfo[i].startSize * scaleFactor;
                             psMainModule.gravityModifierMultiplier = m_particleSystemsInfo[i].gravityModifier * scaleFactor;
                             psMainModule.simulationSpeed = m_speedScale;
                             ps.time = 0;
 
-                            ParticleSystem.EmissionModule emission;
-                            emission = ps.emission;
+                            ParticleSystem.EmissionModule emission = ps.emission;
                             emission.enabled = true;
 
                             ps.Clear(false);
@@ -187,8 +183,7 @@ public class VFXffect : VFXBase {
                 {
                     ps.gameObject.SetActive(false);
                     
-                    ParticleSystem.EmissionModule emission;
-                    emission = ps.emission;
+                    ParticleSystem.EmissionModule emission = ps.emission;
                     emission.enabled = false;
                 }
             }
@@ -221,10 +216,6 @@ public class VFXffect : VFXBase {
     {
         if (m_particleSystems != null && m_particleSystems.Length > 0)
         {
-            bool indieLOD = false;
-            float scale = scaleSize;
-            
-            Transform m_transform = transform;
             m_particleSystemsInfo = new OriPSInfo[m_particleSystems.Length];
             OriPSInfo[] cache = m_particleSystemsInfo;
             int maxLOD = 3;
@@ -349,7 +340,7 @@ public class VFXffect : VFXBase {
                         continue;
                     }
                 }
-				bParticleSystemEnd = ((activeParticleSystemCount <= 0) ? true : false);
+				bParticleSystemEnd = activeParticleSystemCount <= 0;
             }
 			else
 			{
@@ -430,8 +421,7 @@ public class VFXffect : VFXBase {
                 ParticleSystem ps = m_particleSystems[i];
                 if (ps != null && ps.gameObject.activeSelf)
                 {
-                    ParticleSystem.MainModule psMainModule;
-                    psMainModule = ps.main;
+                    ParticleSystem.MainModule psMainModule = ps.main;
                     psMainModule.startSpeedMultiplier = m_particleSystemsInfo[i].startSpeed * scaleFactor;
                     psMainModule.startSizeMultiplier = m_particleSystemsInfo[i].startSize * scaleFactor;
                     psMainModule.gravityModifierMultiplier = m_particleSystemsInfo[i].gravityModifier * scaleFactor;
