@@ -102,10 +102,10 @@ public class BallDrawer : MonoBehaviour
 
             v = MathUtil.RotateRound((Vector2)v, xuanzhuan);
 
-            int xxx = i + 1;
-            if (xxx > 120) xxx -= 120;
+            int vertIndex = i + 1;
+            if (vertIndex > 120) vertIndex -= 120;
 
-            meshVerts[xxx] = v;
+            meshVerts[vertIndex] = v;
         }
     }
 

@@ -74,12 +74,12 @@ public class ResponsePanel : UIScene
         transBtnNo = rootTransform.Find("Question/Btn_No");
         transBtnNo.GetComponent<Button>().onClick.AddListener(BtnNoHandler);
 
-        Transform trans2 = rootTransform.Find("Question/BtnNoPos");
-        int len = trans2.childCount;
+        Transform transBtnNoPos = rootTransform.Find("Question/BtnNoPos");
+        int len = transBtnNoPos.childCount;
         arrPosTrans = new Transform[len];
         for (int i = 0; i < len; i++)
         {
-            arrPosTrans[i] = trans2.GetChild(i);
+            arrPosTrans[i] = transBtnNoPos.GetChild(i);
         }
         SoundSystem.Instance.PlayBGMusic("BGM_Game");
 

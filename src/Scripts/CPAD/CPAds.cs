@@ -91,8 +91,8 @@ string getedCfg;
     getedCfg=null;
     for(int i=0;i<strs.Length;i++)
     {
-      string[] str2=strs[i].Split('&');
-      AdsData d=new AdsData(int.Parse(str2[0]),(ADsType)(int.Parse(str2[1])),str2[2],str2[3]);
+      string[] fields=strs[i].Split('&');
+      AdsData d=new AdsData(int.Parse(fields[0]),(ADsType)(int.Parse(fields[1])),fields[2],fields[3]);
       listAdsData.Add(d);
       StartCoroutine(d.Req());
     }
