@@ -293,7 +293,7 @@ namespace UI
             scene = new T();
             if (closeGroupOther) CloseAllExcept<T>(scene.Group);
             scene.sceneId = soleSceneId++;
-            listOpenedScene.Add(scene as UIScene);
+            listOpenedScene.Add(scene);
 
             LoadUIGameObject(scene.PrefabPath, scene.sceneId, sync);
 
@@ -389,7 +389,7 @@ namespace UI
                 var order = plus + 50 * listOpenedScene[i]._rootTransform.GetSiblingIndex();
                 if (listOpenedScene[i].canvas.sortingOrder != order)
                 {
-                    listOpenedScene[i].canvas.sortingOrder = plus + 50 * listOpenedScene[i]._rootTransform.GetSiblingIndex();
+                    listOpenedScene[i].canvas.sortingOrder = order;
                     listOpenedScene[i]._OnSortingOrderChange();
                 }
             }

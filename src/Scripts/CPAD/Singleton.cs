@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 public abstract class Singleton<T> where T : Singleton<T>, new()
@@ -11,11 +10,11 @@ public abstract class Singleton<T> where T : Singleton<T>, new()
     {
         get
         {
-            if (Singleton<T>._instance == null)
+            if (_instance == null)
             {
-                Singleton<T>._instance = Activator.CreateInstance<T>();
+                _instance = new T();
             }
-            return Singleton<T>._instance;
+            return _instance;
         }
     }
 }

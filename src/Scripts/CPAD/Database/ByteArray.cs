@@ -52,13 +52,13 @@ namespace Database
         public void Write(int v)
         {
             //只能表示-2^27到2^27的范围内的值
-            bool isnap = v < 0;
-            if (isnap)
+            bool isNegative = v < 0;
+            if (isNegative)
                 v = -v;
 
             int count = 1;
             int nt = v & 0x3F;
-            if (isnap)
+            if (isNegative)
                 nt |= 0x40;
             v >>= 6;
             _bt[position] = (byte)(v > 0 ? (nt | 0x80) : nt);
@@ -291,7 +291,7 @@ namespace Database
             int tt = _bt[position];
             position++;
             int nt = tt & 0x3F;
-            bool isnap = (tt & 0x40) > 0;
+            bool isNegative = (tt & 0x40) > 0;
             tt = tt & 0xBF;
             int v = nt;
             while (tt != nt)
@@ -304,23 +304,21 @@ namespace Database
                 if (count >= 4)
                     break;
             }
-            if (isnap)
+            if (isNegative)
                 v = -v;
             return v;
         }
 
         public float Read_float()
         {
-            float v = Read_int() * 0.001f;
-            return v;
+            return Read_int() * 0.001f;
         }
 
         public long Read_long()
         {
             long v1 = Read_int();
             long v2 = Read_int();
-            long value = v1 * MAX_EXCEL_INT + v2;
-            return value;
+            return v1 * MAX_EXCEL_INT + v2;
         }
 
         public string Read_string()
@@ -343,8 +341,7 @@ namespace Database
 
         public UnityEngine.Vector3 Read_vector3()
         {
-            UnityEngine.Vector3 v3 = new UnityEngine.Vector3(Read_float(), Read_float(), Read_float());
-            return v3;
+            return new UnityEngine.Vector3(Read_float(), Read_float(), Read_float());
         }
 
         public int[] Read_int_array()

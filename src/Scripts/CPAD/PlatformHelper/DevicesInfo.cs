@@ -78,8 +78,7 @@ namespace PlatformHelper
 
         public static double GetPhoneCPUFrequency()
         {
-            double cpuFreq =0;
-            return cpuFreq;
+            return 0;
         }
 
         public static int GetPhoneCores()

@@ -38,11 +38,7 @@ namespace PlatformHelper
 		public static string getAresTypeName
         {
             get {
-                string ret = string.Empty;
-               
-				ret = "ARES_CHS";
-					
-                return ret;
+                return "ARES_CHS";
             }
         }
 

@@ -27,11 +27,9 @@ namespace PlatformHelper
 		//生成新的软件ID的实现, 年月日时分秒 + 3位随机数
 		private static string GenerateID()
 		{
-			string id_str_a = DateTime.Now.ToString("yyyyMMddHHmmssff");
+			string time = DateTime.Now.ToString("yyyyMMddHHmmssff");
 			System.Random rd = new System.Random(DateTime.Now.Millisecond);
-			uint rr = (uint)rd.Next(100, 999);
-			string id_str_b = id_str_a + (rr.ToString());
-			return id_str_b;
+			return time + rd.Next(100, 999);
 		}
 
 		public static void Init()
@@ -54,7 +52,7 @@ namespace PlatformHelper
 						Directory.CreateDirectory(FileUtils.WritablePath);                        
 					}
 					
-					FileStream fs = (FileStream)File.Open(filePath, FileMode.Create, FileAccess.ReadWrite);
+					FileStream fs = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite);
 					if (fs != null)
 					{
 						//create new ID
@@ -70,12 +68,12 @@ namespace PlatformHelper
 				}
 				else
 				{
-					FileStream fs = (FileStream)File.Open(filePath, FileMode.Open);
+					FileStream fs = File.Open(filePath, FileMode.Open);
 					if (fs != null)
 					{
-						StreamReader sw = new StreamReader(fs);
-						newId = sw.ReadLine();
-						sw.Close();
+						StreamReader reader = new StreamReader(fs);
+						newId = reader.ReadLine();
+						reader.Close();
 						fs.Close();
 					}
 					else
