@@ -151,7 +151,7 @@ public sealed class VFXManager : Singleton<VFXManager> {
 	#region 基础特效播放
 	public uint PlayAt(string prefabPath, Transform parent, Vector3 position, int layer = 0, float speedScale = 1f, float scaleSize = 1f)
 	{
-		uint vfxID = 0;
+		uint vfxID = VFXBase.InvalidId;
 		VFXffect vfxeffect = LoadVFXSync<VFXffect>(prefabPath);
 		if (vfxeffect != null)
 		{

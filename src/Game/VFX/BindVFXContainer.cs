@@ -218,7 +218,7 @@ namespace PelroTo.VFX
             Update();
 
             T vfx = Singleton<VFXManager>.Instance.LoadVFXSync<T>(prefabPath, withRootPath);
-            if (vfx != null && vfx.id != 0)
+            if (vfx != null && vfx.id != VFXBase.InvalidId)
             {    
                 if (vfx.gameObject.layer != layer)
                 {
@@ -251,7 +251,7 @@ namespace PelroTo.VFX
                 return vfx;
             }
 
-            vfxId = 0;
+            vfxId = VFXBase.InvalidId;
             return null;
         }
 
@@ -262,7 +262,7 @@ namespace PelroTo.VFX
             Update();
 
             VFXffect vfx = Singleton<VFXManager>.Instance.LoadVFXSync<VFXffect>(prefabPath, withRootPath);
-            if(vfx != null && vfx.id != 0)
+            if(vfx != null && vfx.id != VFXBase.InvalidId)
             {
                 if (vfx.gameObject.layer != layer)
                 {
@@ -304,7 +304,7 @@ namespace PelroTo.VFX
                 m_vfxIds.Add(vfx.id);
                 return vfx.id;
             }
-            return 0;
+            return VFXBase.InvalidId;
         }
 
         public bool HasId(uint id)
@@ -317,7 +317,7 @@ namespace PelroTo.VFX
 
         public bool OwnId(uint id, bool bind = false, Transform trans = null)
         {
-            if(id == 0)
+            if(id == VFXBase.InvalidId)
                 return false;
 
             int index = m_vfxIds.IndexOf(id);
@@ -348,7 +348,7 @@ namespace PelroTo.VFX
 
         public bool Stop(uint id)
         {
-            if( id == 0 )
+            if( id == VFXBase.InvalidId )
                 return false;
 
             int index = m_vfxIds.IndexOf(id);
